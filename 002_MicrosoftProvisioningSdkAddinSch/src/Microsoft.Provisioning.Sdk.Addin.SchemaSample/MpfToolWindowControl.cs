@@ -9,8 +9,6 @@ using System.Xml.XPath;
 using System.Xml.Schema;
 using EnvDTE;
 using EnvDTE80;
-using Microsoft.Samples.Provisioning.ObjectModel;
-using Microsoft.Samples.Provisioning.Provider;
 
 
 namespace Microsoft.Provisioning.Sdk.Addin

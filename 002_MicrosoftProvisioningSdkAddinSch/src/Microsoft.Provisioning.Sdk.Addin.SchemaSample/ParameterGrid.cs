@@ -5,8 +5,6 @@ using System.Xml.Schema;
 using System.Xml;
 using System.IO;
 using System;
-using Microsoft.Samples.Provisioning.ObjectModel;
-using Microsoft.Samples.Provisioning.Provider;
 
 namespace Microsoft.Provisioning.Sdk.Addin
 {

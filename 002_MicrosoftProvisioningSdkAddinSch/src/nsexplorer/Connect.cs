@@ -275,6 +275,66 @@ namespace Microsoft.Provisioning.Sdk.Addin
             }
         }
 
+        private object[] CreateToolsMenuCommands(object[] contextGUIDS, Commands2 commands)
+        {
+            // add the show all tool windows command to the tools menu
+            try
+            {
+                Command toolsCommand = commands.AddNamedCommand2(
+                    addInInstance,
+                    "MpfDevelopmentTools",
+                    SdkConstants.ConnectToolMenuCommandText,
+                    SdkConstants.ConnectToolMenuToolTip,
+                    false,
+                    1,
+                    ref contextGUIDS,
+                    (int)vsCommandStatus.vsCommandStatusSupported + (int)vsCommandStatus.vsCommandStatusEnabled,
+                    (int)vsCommandStyle.vsCommandStylePictAndText,
+                    vsCommandControlType.vsCommandControlTypeButton);
+
+                _CommandBars cmdBars = (_CommandBars)applicationObject.CommandBars;
+                CommandBar toolsCommandBar = (CommandBar)cmdBars["Tools"];
+                toolsCommand.AddControl(toolsCommandBar, 1);
+            }
+            catch (System.ArgumentException)
+            {
+                // If we are here, then the exception is probably because a command with that name
+                // already exists.
+            }
+
+            return contextGUIDS;
+        }
+
+        private object[] AddSolutionExplorerContextCommands(object[] contextGUIDS, Commands2 commands)
+        {
+            // add the register namespace command to the solution explorer item context menu
+            try
+            {
+                Command regCommand = commands.AddNamedCommand2(
+                    addInInstance,
+                    "SolnRegisterMpfNamespace",
+                    "Register MPF Namespace",
+                     "Registers a namespace with the MPF engine",
+                    false,
+                    3,
+                    ref contextGUIDS,
+                    (int)vsCommandStatus.vsCommandStatusInvisible,
+                    (int)vsCommandStyle.vsCommandStylePictAndText,
+                    vsCommandControlType.vsCommandControlTypeButton);
+
+                _CommandBars cmdBars = (_CommandBars)applicationObject.CommandBars;
+                CommandBar itemCommandBar = (CommandBar)cmdBars["Item"];
+                regCommand.AddControl(itemCommandBar, 1);
+            }
+            catch (System.ArgumentException)
+            {
+                // If we are here, then the exception is probably because a command with that name
+                // already exists.
+            }
+
+            return contextGUIDS;
+        }
+
         private void CreateFindProcedureUsageToolWindow(object application, Windows2 windows2, Assembly asm)
         {
             // create the Procedure Usage Tool Window

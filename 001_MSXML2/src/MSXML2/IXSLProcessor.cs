@@ -1,0 +1,10 @@
+namespace MSXML2
+{
+    using System;
+    using System.Runtime.InteropServices;
+
+    [ComImport, Guid("2933BF92-7B36-11D2-B20E-00C04F983E60"), InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
+    public interface IXSLProcessor
+    {
+    }
+}
