@@ -76,6 +76,29 @@ namespace VisualStudio
                 e.Cancel = codeWindowMenu.Items.Count == 0;
             };
 
+            // a tool window's tab closes from its context menu
+            ContextMenuStrip tabMenu = new ContextMenuStrip();
+            Window tabWindow = null;
+            tabMenu.Items.Add("Close", null, delegate { tabWindow.Close(vsSaveChanges.vsSaveChangesNo); });
+            tabMenu.Opening += delegate(object sender, System.ComponentModel.CancelEventArgs e)
+            {
+                TabControl area = (TabControl)tabMenu.SourceControl;
+                Point at = area.PointToClient(Control.MousePosition);
+                tabWindow = null;
+                for (int i = 0; i < area.TabCount; i++)
+                {
+                    if (area.GetTabRect(i).Contains(at))
+                    {
+                        tabWindow = (Window)area.TabPages[i].Tag;
+                    }
+                }
+                e.Cancel = tabWindow == null || !(tabWindow.Object is Control);
+            };
+            foreach (TabControl area in toolAreas)
+            {
+                area.ContextMenuStrip = tabMenu;
+            }
+
             new Window2(this, leftTop, "Solution Explorer", SolutionTree, null).Visible = true;
             new Window2(this, rightBottom, "Properties", PropertyGrid, null).Visible = true;
             OutputWindow output = new OutputWindow();

@@ -130,10 +130,7 @@ namespace Microsoft.Provisioning.Sdk.Addin
                     if (rightClickedNode.Tag != null)
                         if (rightClickedNode.Tag is MpfProcedure)
                         {
-                            if (rightClickedNode.Parent != null)
-                                if (rightClickedNode.Parent.Tag != null)
-                                    if (rightClickedNode.Parent.Tag is MpfNamespace)
-                                        namespaceName = ((MpfNamespace)rightClickedNode.Parent.Tag).NamespaceName;
+                            namespaceName = ((MpfProcedure)rightClickedNode.Tag).NamespaceName;
 
                             if (rightClickedNode.Tag != null)
                                 if (rightClickedNode.Tag is MpfProcedure)

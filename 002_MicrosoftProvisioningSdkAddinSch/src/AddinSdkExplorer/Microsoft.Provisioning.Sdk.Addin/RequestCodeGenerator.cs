@@ -151,7 +151,7 @@ namespace Microsoft.Provisioning.Sdk.Addin
 
             CompilerParameters compilerParameters = new CompilerParameters();
             compilerParameters.ReferencedAssemblies.Add("System.dll");
-            compilerParameters.ReferencedAssemblies.Add("system.xml.dll");
+            compilerParameters.ReferencedAssemblies.Add("System.Xml.dll");
 
             //don't generate exe
             compilerParameters.GenerateExecutable = false;
