@@ -193,9 +193,12 @@ namespace EnvDTE
                 {
                     area.TabPages.Remove(page);
                 }
-                else if (!Visible)
+                else
                 {
-                    area.TabPages.Add(page);
+                    if (!Visible)
+                    {
+                        area.TabPages.Add(page);
+                    }
                     area.SelectedTab = page;
                 }
             }
@@ -204,7 +207,6 @@ namespace EnvDTE
         public void Activate()
         {
             Visible = true;
-            area.SelectedTab = page;
             page.Controls[0].Focus();
         }
 

@@ -129,6 +129,13 @@ namespace VisualStudio
             ns.AddNamespace("vs", "http://schemas.microsoft.com/AutomationExtensibility");
             string folder = Path.GetDirectoryName(Path.GetFullPath(addInFile));
 
+            // the add-in's own assemblies are found in its folder
+            AppDomain.CurrentDomain.AssemblyResolve += delegate(object sender, ResolveEventArgs e)
+            {
+                string path = Path.Combine(folder, new AssemblyName(e.Name).Name + ".dll");
+                return File.Exists(path) ? Assembly.LoadFrom(path) : null;
+            };
+
             foreach (XmlElement subCategory in registration.SelectNodes("/vs:Extensibility/vs:ToolsOptionsPage/vs:Category/vs:SubCategory", ns))
             {
                 optionsPages.Add(new OptionsPageEntry(
@@ -175,6 +182,7 @@ namespace VisualStudio
                 editor.MaxLength = int.MaxValue;
                 editor.Font = new Font(FontFamily.GenericMonospace, 9f);
                 editor.Text = File.ReadAllText(path);
+                editor.ContextMenu = null;
                 editor.ContextMenuStrip = codeWindowMenu;
                 editor.AllowDrop = true;
                 editor.DragEnter += delegate(object sender, DragEventArgs e)
