@@ -52,12 +52,14 @@ namespace interop.provnamespaces
                 client.GetValue("Configuration Server"), client.GetValue("Configuration Database"))))
             {
                 connection.Open();
-                SqlTransaction transaction = connection.BeginTransaction();
-                foreach (XmlElement mpfNamespace in namespaces)
+                using (SqlTransaction transaction = connection.BeginTransaction())
                 {
-                    AddNamespace(transaction, (string)client.GetValue("Site"), mpfNamespace);
+                    foreach (XmlElement mpfNamespace in namespaces)
+                    {
+                        AddNamespace(transaction, (string)client.GetValue("Site"), mpfNamespace);
+                    }
+                    transaction.Commit();
                 }
-                transaction.Commit();
             }
         }
 

@@ -382,7 +382,7 @@ namespace EnvDTE
 
         public int CurrentColumn
         {
-            get { return editor.SelectionStart - editor.Text.LastIndexOf('\n', Math.Max(0, editor.SelectionStart - 1)); }
+            get { return editor.SelectionStart - (editor.SelectionStart == 0 ? -1 : editor.Text.LastIndexOf('\n', editor.SelectionStart - 1)); }
         }
 
         public void SelectAll()
