@@ -169,7 +169,7 @@ namespace VisualStudio
         public Window OpenDocument(string path)
         {
             path = Path.GetFullPath(path);
-            Window window = documentWindows.Find(w => w.Document.FullName == path);
+            Window window = FindDocumentWindow(path);
             if (window == null)
             {
                 TextBox editor = new TextBox();
@@ -258,8 +258,13 @@ namespace VisualStudio
 
         internal Document FindDocument(string path)
         {
-            Window window = documentWindows.Find(w => w.Document.FullName == Path.GetFullPath(path));
+            Window window = FindDocumentWindow(Path.GetFullPath(path));
             return window == null ? null : window.Document;
+        }
+
+        private Window FindDocumentWindow(string fullPath)
+        {
+            return documentWindows.Find(w => w.Document.FullName == fullPath);
         }
 
         internal OptionsPageEntry FindOptionsPage(string category, string subCategory)

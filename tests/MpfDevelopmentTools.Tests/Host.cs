@@ -59,19 +59,7 @@ namespace MpfDevelopmentTools.Tests
 
         internal static T Find<T>(Control root, string name = null) where T : Control
         {
-            foreach (Control child in root.Controls)
-            {
-                if (child is T && (name == null || child.Name == name))
-                {
-                    return (T)child;
-                }
-                T found = Find<T>(child, name);
-                if (found != null)
-                {
-                    return found;
-                }
-            }
-            return null;
+            return Controls<T>(root).Find(control => name == null || control.Name == name);
         }
 
         internal T Find<T>(string name = null) where T : Control
