@@ -387,7 +387,7 @@ namespace EnvDTE
 
         public void SelectAll()
         {
-            editor.SelectAll();
+            editor.Select(0, editor.TextLength);
         }
 
         public void MoveTo(int Line, int Column, bool Extend)

@@ -116,8 +116,13 @@ namespace MpfDevelopmentTools.Tests
         {
             using (Host host = new Host())
             {
-                host.Open("Request.xml", "<request><procedure><execute namespace='Sample' procedure='Greet'><executeData><name>World</name></executeData></execute></procedure></request>");
-                host.RunCodeWindowCommand("SumbitMpfRequest");
+                // opened as the Solution Explorer opens it: the focused editor comes with all its lines selected
+                File.WriteAllText(Path.Combine(host.Folder, "Request.xml"), "<request><procedure><execute namespace='Sample' procedure='Greet'><executeData><name>World</name></executeData></execute></procedure></request>\n");
+                host.Ide.OpenProject(Path.Combine(host.Folder, "Project.csproj"));
+                TreeView solution = host.Find<TreeView>("solutionTree");
+                Host.DoubleClick(solution, solution.Nodes[0].Nodes["Request.xml"]);
+                Assert.True(host.Editor.Focused);
+                Assert.Empty(Host.Answering(() => host.RunCodeWindowCommand("SumbitMpfRequest")));
                 Assert.Contains("=== Call to provisioning service finished ===", host.Output);
                 Assert.Contains("<response>\n\t<data>\n\t\t<name>World</name>", host.Output.Replace("\r", string.Empty));
 

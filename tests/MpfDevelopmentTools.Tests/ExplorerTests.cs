@@ -161,6 +161,7 @@ namespace MpfDevelopmentTools.Tests
                 TreeView results = host.Find<TreeView>("resultsTree");
                 Assert.Single(results.Nodes);
                 Assert.Equal("Sample::Greet", results.Nodes[0].Text);
+                Assert.True(((MpfProcedure)results.Nodes[0].Tag).HasInputSchema);
                 Host.DoubleClick(results, results.Nodes[0]);
                 Assert.Equal("Greet", host.Find<TreeView>("namespaceTree").SelectedNode.Text);
             }

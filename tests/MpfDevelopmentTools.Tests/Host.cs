@@ -109,11 +109,15 @@ namespace MpfDevelopmentTools.Tests
             Raise(tree, "OnMouseUp", e);
         }
 
+        /// <summary>The second press and release of a double click on a node, then its double click.</summary>
         internal static void DoubleClick(TreeView tree, TreeNode node)
         {
             node.EnsureVisible();
             Rectangle bounds = node.Bounds;
-            Raise(tree, "OnMouseDoubleClick", new MouseEventArgs(MouseButtons.Left, 2, bounds.X + 2, bounds.Y + 2, 0));
+            MouseEventArgs e = new MouseEventArgs(MouseButtons.Left, 2, bounds.X + 2, bounds.Y + 2, 0);
+            Raise(tree, "OnMouseDown", e);
+            Raise(tree, "OnMouseUp", e);
+            Raise(tree, "OnMouseDoubleClick", e);
         }
 
         /// <summary>The context menu that a control keeps in a field.</summary>

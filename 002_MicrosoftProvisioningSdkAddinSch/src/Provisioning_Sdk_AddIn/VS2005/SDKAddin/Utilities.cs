@@ -314,8 +314,11 @@ namespace Microsoft.Provisioning.Sdk.Addin
 
             try
             {
-                string sql = "SELECT n.NamespaceName, n.NamespaceId, p.ProcedureName, p.InvokeXml, p.Description, p.InputSchema, p.OutputSchema " +
-                    "FROM ProcDefinition p, Namespace n WHERE p.invokeXml IS NOT NULL and p.NamespaceId = n.NamespaceId ";
+                string sql = "SELECT n.NamespaceName, n.NamespaceId, p.ProcedureName, p.InvokeXml, p.Description, inSchema.SchemaXML as InputSchemaXML, " +
+                    "outSchema.SchemaXML as OutputSchemaXML FROM ProcDefinition p JOIN Namespace n ON p.NamespaceId = n.NamespaceId " +
+                    "LEFT OUTER JOIN XmlSchema inSchema on inSchema.SchemaName = p.InputSchema and inSchema.NamespaceID = p.NamespaceID " +
+                    "LEFT OUTER JOIN XmlSchema outSchema on outSchema.SchemaName = p.OutputSchema and outSchema.NamespaceID = p.NamespaceID " +
+                    "WHERE p.invokeXml IS NOT NULL ";
 
                 cn = new SqlConnection(GetMpfConfigDbConnectionString(applicationObject));
                 cmd = new SqlCommand(sql, cn);
