@@ -101,23 +101,25 @@ namespace MpfDevelopmentTools.Tests
         /// <summary>Selects a node as a click does; with the right button its context menu opens.</summary>
         internal static void Click(TreeView tree, TreeNode node, MouseButtons button)
         {
-            node.EnsureVisible();
             tree.SelectedNode = node;
-            Rectangle bounds = node.Bounds;
-            MouseEventArgs e = new MouseEventArgs(button, 1, bounds.X + 2, bounds.Y + 2, 0);
-            Raise(tree, "OnMouseDown", e);
-            Raise(tree, "OnMouseUp", e);
+            PressAndRelease(tree, node, button, 1);
         }
 
         /// <summary>The second press and release of a double click on a node, then its double click.</summary>
         internal static void DoubleClick(TreeView tree, TreeNode node)
         {
+            Raise(tree, "OnMouseDoubleClick", PressAndRelease(tree, node, MouseButtons.Left, 2));
+        }
+
+        /// <summary>Presses and releases the button on the node, the press being the click'th of a series.</summary>
+        private static MouseEventArgs PressAndRelease(TreeView tree, TreeNode node, MouseButtons button, int clicks)
+        {
             node.EnsureVisible();
             Rectangle bounds = node.Bounds;
-            MouseEventArgs e = new MouseEventArgs(MouseButtons.Left, 2, bounds.X + 2, bounds.Y + 2, 0);
+            MouseEventArgs e = new MouseEventArgs(button, clicks, bounds.X + 2, bounds.Y + 2, 0);
             Raise(tree, "OnMouseDown", e);
             Raise(tree, "OnMouseUp", e);
-            Raise(tree, "OnMouseDoubleClick", e);
+            return e;
         }
 
         /// <summary>The context menu that a control keeps in a field.</summary>
