@@ -28,6 +28,13 @@ namespace MpfDevelopmentTools.Tests
                 Assert.Equal("Sample", host.Find<TextBox>("namespaceTextBox").Text);
                 Assert.Equal("Greet", host.Find<TextBox>("procedureTextBox").Text);
                 Assert.Equal("Greet", ((MpfProcedure)host.Find<PropertyGrid>().SelectedObject).ProcedureName);
+
+                // with more than one site, the explorer selects the MPF client's site
+                host.Sql("INSERT INTO Site (SiteName) VALUES ('Another')");
+                ComboBox sites = host.Find<ComboBox>("provSiteList");
+                sites.Items.Clear();
+                host.Find<NamespaceExplorer>().LoadProvisioningSites();
+                Assert.Equal("Default", sites.SelectedItem);
             }
         }
 

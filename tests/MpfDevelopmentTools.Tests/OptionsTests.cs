@@ -91,6 +91,15 @@ namespace MpfDevelopmentTools.Tests
                     @"C:\Program Files\Microsoft Hosting\Development\References\",
                     Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\.NETFramework\v2.0.50727\AssemblyFoldersEx\MPS SDK").GetValue(string.Empty));
                 Assert.Contains("\t<xs:element name=\"template\" type=\"template\" />\r\n</xs:schema>", File.ReadAllText(xsltSchema));
+
+                // a schema file that cannot be written stays as it was, and the page says so
+                File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "xslt.xsd"), xsltSchema, true);
+                using (new FileStream(xsltSchema, FileMode.Open, FileAccess.Read, FileShare.Read))
+                {
+                    dialogs = Host.Answering(() => OpenOptions(host), Host.Press("enforceXmlSchema"), Host.Press("Yes"));
+                }
+                Assert.StartsWith("Provisioning SDK: Unable to update the schema file (", dialogs[2]);
+                Assert.DoesNotContain("<xs:element name=\"template\" type=\"template\" />", File.ReadAllText(xsltSchema));
             }
         }
 

@@ -47,6 +47,12 @@ namespace MpfDevelopmentTools.Tests
             Assert.True(request.RequestFailed);
             Assert.Equal("The request names no procedure to execute.", request.ErrorString);
             Assert.NotNull(response.SelectSingleNode("/response/errorContext"));
+
+            // a later request that succeeds on the same instance reports no failure
+            requestXml.LoadXml("<request><procedure><execute namespace='Sample' procedure='Greet' /></procedure></request>");
+            request.SubmitRequest(requestXml, true);
+            Assert.False(request.RequestFailed);
+            Assert.Empty(request.ErrorString);
         }
 
         [Fact]
@@ -59,7 +65,10 @@ namespace MpfDevelopmentTools.Tests
                 "<xs:choice><xs:element name='user' type='xs:string' /><xs:element name='group' type='xs:string' /></xs:choice>" +
                 "<xs:element name='plan'><xs:simpleType><xs:restriction base='xs:string'><xs:enumeration value='Gold' /><xs:enumeration value='Silver' /></xs:restriction></xs:simpleType></xs:element>" +
                 "<xs:element ref='executeData' minOccurs='0' />" +
-                "</xs:sequence><xs:attribute name='enabled' type='xs:boolean' /></xs:complexType></xs:element></xs:schema>")));
+                "<xs:element name='tier'><xs:complexType><xs:simpleContent><xs:restriction base='tagged'><xs:enumeration value='Basic' /></xs:restriction></xs:simpleContent></xs:complexType></xs:element>" +
+                "<xs:element name='version' type='tagged' fixed='2' />" +
+                "</xs:sequence><xs:attribute name='enabled' type='xs:boolean' /></xs:complexType></xs:element>" +
+                "<xs:complexType name='tagged'><xs:simpleContent><xs:extension base='xs:string'><xs:attribute name='tag' type='xs:string' /></xs:extension></xs:simpleContent></xs:complexType></xs:schema>")));
             StringBuilder sample = new StringBuilder();
             using (XmlWriter writer = XmlWriter.Create(sample, new XmlWriterSettings { OmitXmlDeclaration = true }))
             {
@@ -67,7 +76,7 @@ namespace MpfDevelopmentTools.Tests
             }
 
             Assert.Equal(
-                "<executeData xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" enabled=\"true\"><user>user</user><plan>Gold</plan></executeData>",
+                "<executeData xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" enabled=\"true\"><user>user</user><plan>Gold</plan><tier tag=\"tag\">Basic</tier><version tag=\"tag\">2</version></executeData>",
                 sample.ToString());
         }
     }

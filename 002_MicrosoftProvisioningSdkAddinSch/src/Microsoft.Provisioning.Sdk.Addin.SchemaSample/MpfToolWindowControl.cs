@@ -178,6 +178,7 @@ namespace Microsoft.Provisioning.Sdk.Addin
                             form.MpsResponseRecieved += new EventHandler<RequestSubmissionEventArgs>(ExecuteFormMpsResponseRecieved);
                             form.ShowDialog();
                         }
+                        form.Dispose();
                     }
             rightClickedNode = null;
         }

@@ -105,7 +105,7 @@ namespace Microsoft.Provisioning.Sdk.Addin
 
             if (pi != null)
             {
-                SubItems.Add(pi.GetValue(value, null).ToString());
+                SubItems.Add(System.Convert.ToString(pi.GetValue(value, null)));
             }
             else
             {

@@ -65,6 +65,12 @@ namespace Microsoft.Provisioning.Sdk.Addin
         #region XmlHelpers
         private void SaveXmlDocument()
         {
+            document = null;
+            if (SelectedObject == null)
+            {
+                return;
+            }
+
             Type type = SelectedObject.GetType();
             StringWriter stringWriter = new StringWriter();
 
@@ -81,6 +87,7 @@ namespace Microsoft.Provisioning.Sdk.Addin
             catch (Exception exception)
             {
                 MessageBox.Show(exception.Message);
+                return;
             }
 
 
@@ -116,6 +123,7 @@ namespace Microsoft.Provisioning.Sdk.Addin
             catch (Exception exception)
             {
                 MessageBox.Show(exception.Message);
+                return;
             }
 
 

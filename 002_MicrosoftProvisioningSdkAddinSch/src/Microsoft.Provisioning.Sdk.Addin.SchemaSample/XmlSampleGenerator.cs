@@ -68,7 +68,7 @@ namespace Microsoft.Provisioning.Sdk.Addin.SchemaSample
 
                 if (complexType.ContentType == XmlSchemaContentType.TextOnly)
                 {
-                    writer.WriteString(SampleValue(complexType, element.QualifiedName.Name));
+                    writer.WriteString(element.FixedValue ?? element.DefaultValue ?? SampleValue(complexType, element.QualifiedName.Name));
                 }
                 else
                 {
@@ -112,10 +112,28 @@ namespace Microsoft.Provisioning.Sdk.Addin.SchemaSample
         }
 
         /// <summary>
-        /// The first enumeration value of the type, else a sample value of its built-in type
+        /// The first enumeration value of the type, else a sample value of its built-in type; for a complex type
+        /// with simple content, that of its content
         /// </summary>
         private static string SampleValue(XmlSchemaType type, string name)
         {
+            XmlSchemaComplexType complexType = type as XmlSchemaComplexType;
+            if (complexType != null && complexType.ContentModel is XmlSchemaSimpleContent)
+            {
+                XmlSchemaSimpleContentRestriction contentRestriction = complexType.ContentModel.Content as XmlSchemaSimpleContentRestriction;
+                if (contentRestriction != null)
+                {
+                    foreach (XmlSchemaObject facet in contentRestriction.Facets)
+                    {
+                        if (facet is XmlSchemaEnumerationFacet)
+                        {
+                            return ((XmlSchemaEnumerationFacet)facet).Value;
+                        }
+                    }
+                }
+                return SampleValue(complexType.BaseXmlSchemaType, name);
+            }
+
             for (XmlSchemaSimpleType simpleType = type as XmlSchemaSimpleType; simpleType != null; simpleType = simpleType.BaseXmlSchemaType as XmlSchemaSimpleType)
             {
                 XmlSchemaSimpleTypeRestriction restriction = simpleType.Content as XmlSchemaSimpleTypeRestriction;

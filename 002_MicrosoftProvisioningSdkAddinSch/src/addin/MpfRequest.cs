@@ -73,6 +73,8 @@ namespace Microsoft.Provisioning.Sdk.Addin
             String sReturn = "";
             XmlDocument xmlResponse = new XmlDocument();
             xmlResponse.XmlResolver = null;
+            requestFailed = false;
+            mpfErrorString = "";
 
             try
             {
@@ -108,6 +110,11 @@ namespace Microsoft.Provisioning.Sdk.Addin
             {
 
                 requestFailed = true;
+                if (e1 is ClientUnknownException)
+                {
+                    throw;
+                }
+
                 try
                 {
                     if (e1.Message.Length > 0)

@@ -91,7 +91,7 @@ namespace Microsoft.Provisioning.Sdk.Addin
 
                 try
                 {
-                    this.provSiteList.SelectedValue = currentSiteName;
+                    this.provSiteList.SelectedIndex = Math.Max(this.provSiteList.Items.IndexOf(currentSiteName), 0);
                 }
                 catch
                 {

@@ -232,8 +232,10 @@ namespace Microsoft.Provisioning.Sdk.Addin
         {
             try
             {
-                RegistryKey keyRead = Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Microsoft\VisualStudio\8.0\Addins\Mpf Development Tools", false);
-                return (string)keyRead.GetValue(valueName);
+                using (RegistryKey keyRead = Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Microsoft\VisualStudio\8.0\Addins\Mpf Development Tools", false))
+                {
+                    return (string)keyRead.GetValue(valueName);
+                }
             }
             catch (ArgumentException)
             {
@@ -254,8 +256,10 @@ namespace Microsoft.Provisioning.Sdk.Addin
         {
             try
             {
-                RegistryKey keyWrite = Registry.CurrentUser.CreateSubKey(@"SOFTWARE\Microsoft\VisualStudio\8.0\Addins\Mpf Development Tools");
-                keyWrite.SetValue(valueName, value, RegistryValueKind.String);
+                using (RegistryKey keyWrite = Registry.CurrentUser.CreateSubKey(@"SOFTWARE\Microsoft\VisualStudio\8.0\Addins\Mpf Development Tools"))
+                {
+                    keyWrite.SetValue(valueName, value, RegistryValueKind.String);
+                }
             }
             catch (Exception oops)
             {
@@ -287,8 +291,10 @@ namespace Microsoft.Provisioning.Sdk.Addin
             try
             {
                 const string RegistryKeyPath = @"SOFTWARE\Microsoft\.NETFramework\v2.0.50727\AssemblyFoldersEx\MPS SDK";
-                RegistryKey regMpfLocation = Registry.LocalMachine.CreateSubKey(RegistryKeyPath);
-                regMpfLocation.SetValue(string.Empty, @"C:\Program Files\Microsoft Hosting\Development\References\", RegistryValueKind.String);
+                using (RegistryKey regMpfLocation = Registry.LocalMachine.CreateSubKey(RegistryKeyPath))
+                {
+                    regMpfLocation.SetValue(string.Empty, @"C:\Program Files\Microsoft Hosting\Development\References\", RegistryValueKind.String);
+                }
 
                 MessageBox.Show(
                     Resources.OptionsSuccessUpdateKeyMessage,
@@ -315,22 +321,28 @@ namespace Microsoft.Provisioning.Sdk.Addin
         {
             RegistryKey openKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\VisualStudio\8.0\Setup\VS");
             string vsPath = openKey.GetValue("ProductDir") as string;
+            openKey.Close();
             string xsltXsdPath = System.IO.Path.Combine(vsPath, "xml\\schemas\\xslt.xsd");
 
             TextReader reader = new StreamReader(xsltXsdPath);
             bool foundGuid = false;
             StringBuilder filedata = new StringBuilder();
-            while (reader.Peek() >= 0)
+            try
             {
-                string line = reader.ReadLine();
-                filedata.AppendLine(line);
-                if (line.Contains("<xs:element name=\"template\" type=\"template\" />"))
+                while (reader.Peek() >= 0)
                 {
-                    foundGuid = true;
+                    string line = reader.ReadLine();
+                    filedata.AppendLine(line);
+                    if (line.Contains("<xs:element name=\"template\" type=\"template\" />"))
+                    {
+                        foundGuid = true;
+                    }
                 }
             }
-
-            reader.Close();
+            finally
+            {
+                reader.Close();
+            }
 
             if (foundGuid)
             {
@@ -343,10 +355,17 @@ namespace Microsoft.Provisioning.Sdk.Addin
                 {
                     //// Add intellisense support 
                     filedata = filedata.Replace("</xs:schema>", "\t<xs:element name=\"template\" type=\"template\" />\r\n</xs:schema>");
-                    TextWriter writer = new StreamWriter(xsltXsdPath, false);
-                    writer.Write(filedata.ToString());
-                    writer.Close();
-                    MessageBox.Show("Schema file updated successfully", Resources.SdkAlertTitle, MessageBoxButtons.OK, MessageBoxIcon.Information);
+                    try
+                    {
+                        TextWriter writer = new StreamWriter(xsltXsdPath, false);
+                        writer.Write(filedata.ToString());
+                        writer.Close();
+                        MessageBox.Show("Schema file updated successfully", Resources.SdkAlertTitle, MessageBoxButtons.OK, MessageBoxIcon.Information);
+                    }
+                    catch (Exception oops)
+                    {
+                        MessageBox.Show(string.Format(CultureInfo.InvariantCulture, "Unable to update the schema file ({0})", oops.Message), Resources.SdkAlertTitle, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    }
                 }
             }
         }

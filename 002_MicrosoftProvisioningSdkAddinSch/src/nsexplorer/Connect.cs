@@ -151,7 +151,7 @@ namespace Microsoft.Provisioning.Sdk.Addin
                 else if (CmdName == "Microsoft.Provisioning.Sdk.Addin.Connect.RegisterMpfNamespace"
                       || CmdName == "Microsoft.Provisioning.Sdk.Addin.Connect.SumbitMpfRequest")
                 {
-                    if (!applicationObject.ActiveDocument.Name.ToLower(CultureInfo.InvariantCulture).Contains(".xml"))
+                    if (applicationObject.ActiveDocument == null || !applicationObject.ActiveDocument.Name.ToLower(CultureInfo.InvariantCulture).Contains(".xml"))
                     {
                         StatusOption = vsCommandStatus.vsCommandStatusInvisible;
                     }

@@ -20,7 +20,7 @@ namespace Microsoft.Provisioning.Sdk.Addin
         internal static string GetMpfClientMpfServer()
         {
             RegistryKey clientKey = Registry.LocalMachine.OpenSubKey(SdkConstants.RegistryMpfProvisioningRoot);
-            object value = clientKey.GetValue(SdkConstants.RegistryMpfClientServerKeyName, string.Empty);
+            object value = clientKey == null ? null : clientKey.GetValue(SdkConstants.RegistryMpfClientServerKeyName, string.Empty);
 
             if (value == null)
             {
@@ -33,7 +33,7 @@ namespace Microsoft.Provisioning.Sdk.Addin
         internal static string GetMpfClientConfigDatabase()
         {
             RegistryKey clientKey = Registry.LocalMachine.OpenSubKey(SdkConstants.RegistryMpfProvisioningRoot);
-            object value = clientKey.GetValue(SdkConstants.RegistryMpfClientConfigDbKeyName, string.Empty);
+            object value = clientKey == null ? null : clientKey.GetValue(SdkConstants.RegistryMpfClientConfigDbKeyName, string.Empty);
 
             if (value == null)
             {
@@ -47,7 +47,7 @@ namespace Microsoft.Provisioning.Sdk.Addin
         internal static string GetMpfSiteName()
         {
             RegistryKey clientKey = Registry.LocalMachine.OpenSubKey(SdkConstants.RegistryMpfProvisioningRoot);
-            object value = clientKey.GetValue(SdkConstants.RegistryMpfSiteNameKeyName, string.Empty);
+            object value = clientKey == null ? null : clientKey.GetValue(SdkConstants.RegistryMpfSiteNameKeyName, string.Empty);
 
             if (value == null)
             {
@@ -67,14 +67,14 @@ namespace Microsoft.Provisioning.Sdk.Addin
                 if (retval == null || retval.Length == 0)
                 {
                     RegistryKey clientKey = Registry.LocalMachine.OpenSubKey(SdkConstants.RegistryMpfProvisioningRoot);
-                    object value = clientKey.GetValue(SdkConstants.RegistryMpfSiteNameKeyName, string.Empty);
+                    object value = clientKey == null ? null : clientKey.GetValue(SdkConstants.RegistryMpfSiteNameKeyName, string.Empty);
                     retval = (value != null ? value.ToString() : string.Empty);
                 }
             }
             catch (Exception)
             {
                 RegistryKey clientKey = Registry.LocalMachine.OpenSubKey(SdkConstants.RegistryMpfProvisioningRoot);
-                object value = clientKey.GetValue(SdkConstants.RegistryMpfSiteNameKeyName, string.Empty);
+                object value = clientKey == null ? null : clientKey.GetValue(SdkConstants.RegistryMpfSiteNameKeyName, string.Empty);
                 retval = (value != null ? value.ToString() : string.Empty);
             }
 
@@ -183,7 +183,10 @@ namespace Microsoft.Provisioning.Sdk.Addin
                 {
                     cn.Close();
                 }
-                cmd.Dispose();
+                if (cmd != null)
+                {
+                    cmd.Dispose();
+                }
                 cn = null;
             }
 
@@ -325,7 +328,7 @@ namespace Microsoft.Provisioning.Sdk.Addin
 
                 XmlDocument invokeXmlDoc = new XmlDocument();
                 invokeXmlDoc.XmlResolver = null;
-                string xPathQueryString = string.Format(CultureInfo.InvariantCulture, "@namespace='{0}' and @procedure='{1}'", namespaceName, procedureName);
+                string xPathQueryString = string.Format(CultureInfo.InvariantCulture, "@namespace={0} and @procedure={1}", XPathLiteral(namespaceName), XPathLiteral(procedureName));
                 cn.Open();
                 reader = cmd.ExecuteReader(CommandBehavior.SingleResult);
                 while (reader.Read())
@@ -364,6 +367,18 @@ namespace Microsoft.Provisioning.Sdk.Addin
                 cn = null;
             }
             return retval;
+        }
+
+        /// <summary>
+        /// The value as an XPath string literal: quoted with the quote that it holds not, else joined with concat
+        /// </summary>
+        private static string XPathLiteral(string value)
+        {
+            if (!value.Contains("'"))
+            {
+                return "'" + value + "'";
+            }
+            return value.Contains("\"") ? "concat('" + value.Replace("'", "', \"'\", '") + "')" : "\"" + value + "\"";
         }
 
         internal static MpfProcedure GetMpfProcedure(DTE applicationObject, string namespaceName, string procedureName)
@@ -414,7 +429,10 @@ namespace Microsoft.Provisioning.Sdk.Addin
                     cn.Close();
                 }
                 reader = null;
-                cmd.Dispose();
+                if (cmd != null)
+                {
+                    cmd.Dispose();
+                }
                 cn = null;
             }
             return retval;
@@ -469,7 +487,7 @@ namespace Microsoft.Provisioning.Sdk.Addin
                                 "<after source=\"executeData\" destination=\"data\" mode=\"insert\" />" +
                                 "</execute></procedure></request>";
 
-            retval = string.Format(CultureInfo.InvariantCulture, retval, namespaceName, procedureName);
+            retval = string.Format(CultureInfo.InvariantCulture, retval, System.Security.SecurityElement.Escape(namespaceName), System.Security.SecurityElement.Escape(procedureName));
             return PrettyPrint(retval);
         }
 
@@ -507,11 +525,11 @@ namespace Microsoft.Provisioning.Sdk.Addin
                     sampleRequest = sampleRequest.Substring(sampleRequest.IndexOf("<executeData "));
                 }
 
-                responseTemplate = string.Format(CultureInfo.InvariantCulture, responseTemplate, namespaceName, procedureName, sampleRequest);
+                responseTemplate = string.Format(CultureInfo.InvariantCulture, responseTemplate, System.Security.SecurityElement.Escape(namespaceName), System.Security.SecurityElement.Escape(procedureName), sampleRequest);
             }
             catch (Exception)
             {
-                responseTemplate = string.Format(CultureInfo.InvariantCulture, responseTemplate, namespaceName, procedureName, "<before source=\"data\" destination=\"executeData\" mode=\"merge\" />");
+                responseTemplate = string.Format(CultureInfo.InvariantCulture, responseTemplate, System.Security.SecurityElement.Escape(namespaceName), System.Security.SecurityElement.Escape(procedureName), "<before source=\"data\" destination=\"executeData\" mode=\"merge\" />");
             }
 
             return PrettyPrint(responseTemplate);
