@@ -370,7 +370,7 @@ namespace Microsoft.Provisioning.Sdk.Addin
         }
 
         /// <summary>
-        /// The value as an XPath string literal: quoted with the quote that it holds not, else joined with concat
+        /// The value as an XPath string literal: in the quotes that it does not hold, else joined with concat
         /// </summary>
         private static string XPathLiteral(string value)
         {
