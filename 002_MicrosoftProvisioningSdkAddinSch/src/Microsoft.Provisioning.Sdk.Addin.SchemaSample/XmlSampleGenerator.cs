@@ -112,34 +112,16 @@ namespace Microsoft.Provisioning.Sdk.Addin.SchemaSample
         }
 
         /// <summary>
-        /// The first enumeration value of the type, else a sample value of its built-in type; for a complex type
-        /// with simple content, that of its content
+        /// The first enumeration value of the type or of a type it derives from, else a sample value of its built-in type
         /// </summary>
         private static string SampleValue(XmlSchemaType type, string name)
         {
-            XmlSchemaComplexType complexType = type as XmlSchemaComplexType;
-            if (complexType != null && complexType.ContentModel is XmlSchemaSimpleContent)
+            for (XmlSchemaType baseType = type; baseType != null; baseType = baseType.BaseXmlSchemaType)
             {
-                XmlSchemaSimpleContentRestriction contentRestriction = complexType.ContentModel.Content as XmlSchemaSimpleContentRestriction;
-                if (contentRestriction != null)
+                XmlSchemaObjectCollection facets = RestrictionFacets(baseType);
+                if (facets != null)
                 {
-                    foreach (XmlSchemaObject facet in contentRestriction.Facets)
-                    {
-                        if (facet is XmlSchemaEnumerationFacet)
-                        {
-                            return ((XmlSchemaEnumerationFacet)facet).Value;
-                        }
-                    }
-                }
-                return SampleValue(complexType.BaseXmlSchemaType, name);
-            }
-
-            for (XmlSchemaSimpleType simpleType = type as XmlSchemaSimpleType; simpleType != null; simpleType = simpleType.BaseXmlSchemaType as XmlSchemaSimpleType)
-            {
-                XmlSchemaSimpleTypeRestriction restriction = simpleType.Content as XmlSchemaSimpleTypeRestriction;
-                if (restriction != null)
-                {
-                    foreach (XmlSchemaObject facet in restriction.Facets)
+                    foreach (XmlSchemaObject facet in facets)
                     {
                         if (facet is XmlSchemaEnumerationFacet)
                         {
@@ -186,6 +168,23 @@ namespace Microsoft.Provisioning.Sdk.Addin.SchemaSample
                 default:
                     return name;
             }
+        }
+
+        /// <summary>
+        /// The facets of a simple type's restriction, or of a complex type's restriction of its simple content
+        /// </summary>
+        private static XmlSchemaObjectCollection RestrictionFacets(XmlSchemaType type)
+        {
+            XmlSchemaSimpleType simpleType = type as XmlSchemaSimpleType;
+            if (simpleType != null)
+            {
+                XmlSchemaSimpleTypeRestriction restriction = simpleType.Content as XmlSchemaSimpleTypeRestriction;
+                return restriction == null ? null : restriction.Facets;
+            }
+
+            XmlSchemaComplexType complexType = type as XmlSchemaComplexType;
+            XmlSchemaSimpleContentRestriction contentRestriction = complexType == null || complexType.ContentModel == null ? null : complexType.ContentModel.Content as XmlSchemaSimpleContentRestriction;
+            return contentRestriction == null ? null : contentRestriction.Facets;
         }
     }
 }
