@@ -51,11 +51,7 @@ namespace Microsoft.Provisioning.Sdk.Addin.SchemaSample
         {
             elementsBeingWritten.Add(element.QualifiedName);
             XmlSchemaComplexType complexType = element.ElementSchemaType as XmlSchemaComplexType;
-            if (complexType == null)
-            {
-                writer.WriteString(element.FixedValue ?? element.DefaultValue ?? SampleValue(element.ElementSchemaType, element.QualifiedName.Name));
-            }
-            else
+            if (complexType != null)
             {
                 foreach (XmlSchemaAttribute attribute in complexType.AttributeUses.Values)
                 {
@@ -65,15 +61,15 @@ namespace Microsoft.Provisioning.Sdk.Addin.SchemaSample
                             attribute.FixedValue ?? attribute.DefaultValue ?? SampleValue(attribute.AttributeSchemaType, attribute.QualifiedName.Name));
                     }
                 }
+            }
 
-                if (complexType.ContentType == XmlSchemaContentType.TextOnly)
-                {
-                    writer.WriteString(element.FixedValue ?? element.DefaultValue ?? SampleValue(complexType, element.QualifiedName.Name));
-                }
-                else
-                {
-                    WriteParticle(writer, complexType.ContentTypeParticle);
-                }
+            if (complexType == null || complexType.ContentType == XmlSchemaContentType.TextOnly)
+            {
+                writer.WriteString(element.FixedValue ?? element.DefaultValue ?? SampleValue(element.ElementSchemaType, element.QualifiedName.Name));
+            }
+            else
+            {
+                WriteParticle(writer, complexType.ContentTypeParticle);
             }
             elementsBeingWritten.RemoveAt(elementsBeingWritten.Count - 1);
         }
