@@ -24,9 +24,9 @@ namespace Microsoft.Provisioning.Sdk.Addin
             return typeCollection;
         }
 
-        private static void AddExpandableObjectConverter(CodeNamespace codeNamesapce)
+        private static void AddExpandableObjectConverter(CodeNamespace codeNamespace)
         {
-            foreach (CodeTypeDeclaration declaration in codeNamesapce.Types)
+            foreach (CodeTypeDeclaration declaration in codeNamespace.Types)
             {
                 if (declaration.IsClass)
                 {
