@@ -325,7 +325,7 @@ namespace Microsoft.Provisioning.Sdk.Addin
             string xsltXsdPath = System.IO.Path.Combine(vsPath, "xml\\schemas\\xslt.xsd");
 
             TextReader reader = new StreamReader(xsltXsdPath);
-            bool foundGuid = false;
+            bool foundExtension = false;
             StringBuilder filedata = new StringBuilder();
             try
             {
@@ -335,7 +335,7 @@ namespace Microsoft.Provisioning.Sdk.Addin
                     filedata.AppendLine(line);
                     if (line.Contains("<xs:element name=\"template\" type=\"template\" />"))
                     {
-                        foundGuid = true;
+                        foundExtension = true;
                     }
                 }
             }
@@ -344,7 +344,7 @@ namespace Microsoft.Provisioning.Sdk.Addin
                 reader.Close();
             }
 
-            if (foundGuid)
+            if (foundExtension)
             {
                 MessageBox.Show("The XSLT schema file already contains the extension", Resources.SdkAlertTitle, MessageBoxButtons.OK, MessageBoxIcon.Information);
             }
