@@ -133,7 +133,7 @@ namespace Microsoft.Provisioning.Sdk.Addin
                 reader = cmd.ExecuteReader(CommandBehavior.SingleResult);
                 while (reader.Read())
                 {
-                    retval.Add((string)reader.GetString(0));
+                    retval.Add(reader.GetString(0));
                 }
             }
             catch
