@@ -88,9 +88,9 @@ namespace Microsoft.Provisioning.Sdk.Addin
                     //this is the default
                     String sNameSpace = "";
                     String sProcedure = "";
-                    XmlElement el1 = (XmlElement)requestXml.SelectSingleNode("/request/procedure/execute");
-                    sNameSpace = el1.Attributes["namespace"].InnerText.ToString(CultureInfo.CurrentUICulture);
-                    sProcedure = el1.Attributes["procedure"].InnerText.ToString(CultureInfo.CurrentUICulture);
+                    XmlElement executeElement = (XmlElement)requestXml.SelectSingleNode("/request/procedure/execute");
+                    sNameSpace = executeElement.Attributes["namespace"].InnerText.ToString(CultureInfo.CurrentUICulture);
+                    sProcedure = executeElement.Attributes["procedure"].InnerText.ToString(CultureInfo.CurrentUICulture);
 
                     sReturn = mpfClient.SubmitRequest(requestXml.InnerXml, sNameSpace, sProcedure);
                 }    
