@@ -343,7 +343,7 @@ namespace Microsoft.Provisioning.Sdk.Addin
                 asm.Location,
                 "Microsoft.Provisioning.Sdk.Addin.FindProcedureUsage",
                 "Find MPS Procedures",
-                "{F04DB236-8D4C-435a-B53B-E3F5346D282E}",
+                SdkConstants.GuidFindProcedureUsage,
                 ref objTemp);
 
             findProcedureUsage = (FindProcedureUsage)objTemp;
@@ -365,7 +365,7 @@ namespace Microsoft.Provisioning.Sdk.Addin
                 asm.Location,
                 "Microsoft.Provisioning.Sdk.Addin.ContentBrowser",
                 "MPS Content Browser",
-                "{F7B0FD7A-AE43-4c46-B42B-754CB2D7D5FB}",
+                SdkConstants.GuidContent,
                 ref objTemp);
 
             contentBrowser = (ContentBrowser)objTemp;
@@ -381,7 +381,7 @@ namespace Microsoft.Provisioning.Sdk.Addin
                 asm.Location,
                 "Microsoft.Provisioning.Sdk.Addin.ProcedureBrowser",
                 "MPS Procedure Browser",
-                "{BEA48D58-A449-4920-96F8-EE96FC6766E0}",
+                SdkConstants.GuidProcedure,
                 ref objTemp);
 
             procedureBrowser = (ProcedureBrowser)objTemp;
@@ -405,7 +405,7 @@ namespace Microsoft.Provisioning.Sdk.Addin
                 asm.Location,
                 "Microsoft.Provisioning.Sdk.Addin.NamespaceExplorer",
                 "MPS Namespace Explorer",
-                "{BF898C3A-786B-4fa7-9C78-0BF84F9E3D86}",
+                SdkConstants.GuidNamespace,
                 ref objTemp);
 
             namespaceExplorer = (NamespaceExplorer)objTemp;
@@ -567,14 +567,14 @@ namespace Microsoft.Provisioning.Sdk.Addin
 
             Document activeDocument = null;
 
-            if (!(projectItem.get_IsOpen("{7651A701-06E5-11D1-8EBD-00A0C90F26EA}")))
+            if (!(projectItem.get_IsOpen(Constants.vsViewKindCode)))
             {
-                Window win = projectItem.Open("{7651A701-06E5-11D1-8EBD-00A0C90F26EA}");
+                Window win = projectItem.Open(Constants.vsViewKindCode);
                 activeDocument = win.Document;
             }
             else
             {
-                Window win = projectItem.Open("{7651A701-06E5-11D1-8EBD-00A0C90F26EA}");
+                Window win = projectItem.Open(Constants.vsViewKindCode);
                 activeDocument = win.Document;
             }
 

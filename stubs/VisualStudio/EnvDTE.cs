@@ -46,6 +46,7 @@ namespace EnvDTE
     public static class Constants
     {
         public const string vsWindowKindOutput = "{34E76E81-EE4A-11D0-AE2E-00A0C90FFFC3}";
+        public const string vsViewKindCode = "{7651A701-06E5-11D1-8EBD-00A0C90F26EA}";
     }
 
     public interface IDTCommandTarget
