@@ -109,7 +109,7 @@ namespace Microsoft.Provisioning.Sdk.Addin
         private void AddProceduresToTreeNode(XmlNode invokeXml, TreeNode node)
         {
             bool isNestedProcedureCall = false;
-            bool isTryCatchBlock = false; ;
+            bool isTryCatchBlock = false;
             bool stopRecursion = false;
             string treeNodeTitle;
             string namespaceName = null;
