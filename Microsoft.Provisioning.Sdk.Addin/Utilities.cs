@@ -211,7 +211,7 @@ namespace Microsoft.Provisioning.Sdk.Addin
                 cmd.Transaction = removeProcTransaction;
                 try
                 {
-                    cmd.Parameters.Add("@ProcedureName", SqlDbType.NVarChar).Value = (object)procedureName ?? string.Empty;
+                    cmd.Parameters.Add("@ProcedureName", SqlDbType.NVarChar).Value = procedureName ?? string.Empty;
                     SqlParameter schemaNameParam = cmd.Parameters.Add("@SchemaName", SqlDbType.NVarChar);
                     schemaNameParam.Value = string.Empty;
 
@@ -273,7 +273,7 @@ namespace Microsoft.Provisioning.Sdk.Addin
                 string cnString = Utilities.GetMpfConfigDbConnectionString(applicationObject);
                 cn = new SqlConnection(cnString);
                 cmd = new SqlCommand(sql, cn);
-                cmd.Parameters.AddWithValue("@SiteName", (object)siteName ?? string.Empty);
+                cmd.Parameters.AddWithValue("@SiteName", siteName ?? string.Empty);
                 cn.Open();
                 reader = cmd.ExecuteReader(CommandBehavior.SingleResult);
 
@@ -398,8 +398,8 @@ namespace Microsoft.Provisioning.Sdk.Addin
 
                 cn = new SqlConnection(GetMpfConfigDbConnectionString(applicationObject));
                 cmd = new SqlCommand(sql, cn);
-                cmd.Parameters.AddWithValue("@NamespaceName", (object)namespaceName ?? string.Empty);
-                cmd.Parameters.AddWithValue("@ProcedureName", (object)procedureName ?? string.Empty);
+                cmd.Parameters.AddWithValue("@NamespaceName", namespaceName ?? string.Empty);
+                cmd.Parameters.AddWithValue("@ProcedureName", procedureName ?? string.Empty);
                 cn.Open();
                 reader = cmd.ExecuteReader(CommandBehavior.SingleResult);
 
