@@ -66,16 +66,12 @@ namespace Microsoft.Provisioning.Sdk.Addin
                 retval = (string)applicationObject.Properties[SdkConstants.OptionsMpsCategoryName, SdkConstants.OptionsMpsGeneralPage].Item(SdkConstants.OptionsSiteNameKey).Value;
                 if (retval == null || retval.Length == 0)
                 {
-                    RegistryKey clientKey = Registry.LocalMachine.OpenSubKey(SdkConstants.RegistryMpfProvisioningRoot);
-                    object value = clientKey == null ? null : clientKey.GetValue(SdkConstants.RegistryMpfSiteNameKeyName, string.Empty);
-                    retval = (value != null ? value.ToString() : string.Empty);
+                    retval = GetMpfSiteName();
                 }
             }
             catch (Exception)
             {
-                RegistryKey clientKey = Registry.LocalMachine.OpenSubKey(SdkConstants.RegistryMpfProvisioningRoot);
-                object value = clientKey == null ? null : clientKey.GetValue(SdkConstants.RegistryMpfSiteNameKeyName, string.Empty);
-                retval = (value != null ? value.ToString() : string.Empty);
+                retval = GetMpfSiteName();
             }
 
             return retval;
