@@ -342,7 +342,7 @@ namespace Microsoft.Provisioning.Sdk.Addin
             findProcedureUsageWindow = windows2.CreateToolWindow2(this.addInInstance,
                 asm.Location,
                 "Microsoft.Provisioning.Sdk.Addin.FindProcedureUsage",
-                "Find MPS Procedures",
+                SdkConstants.ConnectFindProcedureUsageTitle,
                 SdkConstants.GuidFindProcedureUsage,
                 ref objTemp);
 
@@ -364,7 +364,7 @@ namespace Microsoft.Provisioning.Sdk.Addin
             contentWindow = windows2.CreateToolWindow2(this.addInInstance,
                 asm.Location,
                 "Microsoft.Provisioning.Sdk.Addin.ContentBrowser",
-                "MPS Content Browser",
+                SdkConstants.ConnectContentBrowserTitle,
                 SdkConstants.GuidContent,
                 ref objTemp);
 
@@ -380,7 +380,7 @@ namespace Microsoft.Provisioning.Sdk.Addin
             procedureWindow = windows2.CreateToolWindow2(this.addInInstance,
                 asm.Location,
                 "Microsoft.Provisioning.Sdk.Addin.ProcedureBrowser",
-                "MPS Procedure Browser",
+                SdkConstants.ConnectProcedureBrowserTitle,
                 SdkConstants.GuidProcedure,
                 ref objTemp);
 
@@ -404,7 +404,7 @@ namespace Microsoft.Provisioning.Sdk.Addin
             namespaceWindow = windows2.CreateToolWindow2(this.addInInstance,
                 asm.Location,
                 "Microsoft.Provisioning.Sdk.Addin.NamespaceExplorer",
-                "MPS Namespace Explorer",
+                SdkConstants.ConnectNamespaceBrowserTitle,
                 SdkConstants.GuidNamespace,
                 ref objTemp);
 
