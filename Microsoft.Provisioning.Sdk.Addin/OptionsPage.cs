@@ -27,12 +27,12 @@ namespace Microsoft.Provisioning.Sdk.Addin
         {
             get
             {
-                return OptionsPage.GetStringFromRegistry("ConfigurationServer");
+                return OptionsPage.GetStringFromRegistry(SdkConstants.OptionsConfigurationServerKey);
             }
 
             set
             {
-                OptionsPage.SetValueToRegistry("ConfigurationServer", value);
+                OptionsPage.SetValueToRegistry(SdkConstants.OptionsConfigurationServerKey, value);
             }
         }
 
@@ -44,12 +44,12 @@ namespace Microsoft.Provisioning.Sdk.Addin
         {
             get
             {
-                return OptionsPage.GetStringFromRegistry("ConfigurationDatabase");
+                return OptionsPage.GetStringFromRegistry(SdkConstants.OptionsConfigurationDatabaseKey);
             }
 
             set
             {
-                OptionsPage.SetValueToRegistry("ConfigurationDatabase", value);
+                OptionsPage.SetValueToRegistry(SdkConstants.OptionsConfigurationDatabaseKey, value);
             }
         }
 
@@ -61,12 +61,12 @@ namespace Microsoft.Provisioning.Sdk.Addin
         {
             get
             {
-                return OptionsPage.GetStringFromRegistry("SiteName");
+                return OptionsPage.GetStringFromRegistry(SdkConstants.OptionsSiteNameKey);
             }
 
             set
             {
-                OptionsPage.SetValueToRegistry("SiteName", value);
+                OptionsPage.SetValueToRegistry(SdkConstants.OptionsSiteNameKey, value);
             }
         }
     }
@@ -177,9 +177,9 @@ namespace Microsoft.Provisioning.Sdk.Addin
         public void OnAfterCreated(DTE DTEObject)
         {
             // Load data from registry
-            this.configurationServer.Text = OptionsPage.GetStringFromRegistry("ConfigurationServer");
-            this.configurationDatabase.Text = OptionsPage.GetStringFromRegistry("ConfigurationDatabase");
-            this.siteName.Text = OptionsPage.GetStringFromRegistry("SiteName");
+            this.configurationServer.Text = OptionsPage.GetStringFromRegistry(SdkConstants.OptionsConfigurationServerKey);
+            this.configurationDatabase.Text = OptionsPage.GetStringFromRegistry(SdkConstants.OptionsConfigurationDatabaseKey);
+            this.siteName.Text = OptionsPage.GetStringFromRegistry(SdkConstants.OptionsSiteNameKey);
 
             // Fall back to sdk if registry is empty
             if (this.configurationServer.Text.Length == 0)
@@ -217,9 +217,9 @@ namespace Microsoft.Provisioning.Sdk.Addin
         /// </summary>
         public void OnOK()
         {
-            OptionsPage.SetValueToRegistry("ConfigurationServer", this.configurationServer.Text);
-            OptionsPage.SetValueToRegistry("ConfigurationDatabase", this.configurationDatabase.Text);
-            OptionsPage.SetValueToRegistry("SiteName", this.siteName.Text);
+            OptionsPage.SetValueToRegistry(SdkConstants.OptionsConfigurationServerKey, this.configurationServer.Text);
+            OptionsPage.SetValueToRegistry(SdkConstants.OptionsConfigurationDatabaseKey, this.configurationDatabase.Text);
+            OptionsPage.SetValueToRegistry(SdkConstants.OptionsSiteNameKey, this.siteName.Text);
         }
         #endregion
 
@@ -232,7 +232,7 @@ namespace Microsoft.Provisioning.Sdk.Addin
         {
             try
             {
-                using (RegistryKey keyRead = Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Microsoft\VisualStudio\8.0\Addins\Mpf Development Tools", false))
+                using (RegistryKey keyRead = Registry.CurrentUser.OpenSubKey(SdkConstants.OptionsMpsSdkRegistryRoot, false))
                 {
                     return (string)keyRead.GetValue(valueName);
                 }
@@ -256,7 +256,7 @@ namespace Microsoft.Provisioning.Sdk.Addin
         {
             try
             {
-                using (RegistryKey keyWrite = Registry.CurrentUser.CreateSubKey(@"SOFTWARE\Microsoft\VisualStudio\8.0\Addins\Mpf Development Tools"))
+                using (RegistryKey keyWrite = Registry.CurrentUser.CreateSubKey(SdkConstants.OptionsMpsSdkRegistryRoot))
                 {
                     keyWrite.SetValue(valueName, value, RegistryValueKind.String);
                 }
@@ -290,10 +290,9 @@ namespace Microsoft.Provisioning.Sdk.Addin
         {
             try
             {
-                const string RegistryKeyPath = @"SOFTWARE\Microsoft\.NETFramework\v2.0.50727\AssemblyFoldersEx\MPS SDK";
-                using (RegistryKey regMpfLocation = Registry.LocalMachine.CreateSubKey(RegistryKeyPath))
+                using (RegistryKey regMpfLocation = Registry.LocalMachine.CreateSubKey(SdkConstants.OptionsMpsReferencesKey))
                 {
-                    regMpfLocation.SetValue(string.Empty, @"C:\Program Files\Microsoft Hosting\Development\References\", RegistryValueKind.String);
+                    regMpfLocation.SetValue(string.Empty, SdkConstants.OptionsMpsReferencesPath, RegistryValueKind.String);
                 }
 
                 MessageBox.Show(
